@@ -51,8 +51,7 @@ namespace iFruitAddon2
         {
             lock (_sync)
             {
-                requestedSlot = Math.Max(requestedSlot, 0);
-                int slot = requestedSlot;
+                int slot = Math.Max(requestedSlot, 0);
                 // A taken request is moved up, e.g. asking for 5 with 5 and 6 used yields 7.
                 while (_usedSlots.Contains(slot))
                 {
